@@ -32,6 +32,25 @@ internal static unsafe class Host
 		}
 	}
 
+	/// <summary>CreateZip with the path as wide chars and the password as a C string (or null).</summary>
+	internal static void* CreateZip(string path, string password)
+	{
+		byte[] passwordBytes = password == null ? null : Encoding.UTF8.GetBytes(password + "\0");
+		fixed (char* fileName = path)
+		fixed (byte* passwordText = passwordBytes)
+		{
+			return Module1.CreateZip(fileName, (sbyte*)passwordText);
+		}
+	}
+
+	internal static uint ZipAdd(void* zip, string nameInZip, string file)
+	{
+		fixed (char* name = nameInZip, fileName = file)
+		{
+			return Module1.ZipAdd(zip, name, fileName);
+		}
+	}
+
 	internal static std.at* NewString(string text)
 	{
 		std.at* result = (std.at*)Marshal.AllocHGlobal(sizeof(std.at));

@@ -41,18 +41,10 @@ internal static unsafe class Program
 
 	private static void WriteZip(string path, string password)
 	{
-		void* zip;
-		fixed (char* fileName = path)
-		fixed (sbyte* secret = password == null ? null : Array.ConvertAll(System.Text.Encoding.ASCII.GetBytes(password + "\0"), b => (sbyte)b))
-		{
-			zip = Module1.CreateZip(fileName, secret);
-		}
+		void* zip = Host.CreateZip(path, password);
 		foreach ((int _, string name) in Kinds)
 		{
-			fixed (char* nameInZip = "reports/" + name + ".xls", file = Path.Combine(Path.GetDirectoryName(path), name + ".xls"))
-			{
-				Module1.ZipAdd(zip, nameInZip, file);
-			}
+			Host.ZipAdd(zip, "reports/" + name + ".xls", Path.Combine(Path.GetDirectoryName(path), name + ".xls"));
 		}
 		Module1.CloseZip(zip);
 		using (ZipFile archive = new ZipFile(path))

@@ -101,24 +101,10 @@ public unsafe class ZipTests
 	private static string WriteZip(string folder, string name, string password)
 	{
 		string path = Path.Combine(folder, name);
-		void* zip;
-		fixed (char* fileName = path)
-		fixed (sbyte* secret = password == null ? null : Array.ConvertAll(System.Text.Encoding.ASCII.GetBytes(password + "\0"), b => (sbyte)b))
-		{
-			zip = Module1.CreateZip(fileName, secret);
-		}
-		fixed (char* nameInZip = "docs/a.txt", file = Path.Combine(folder, "a.txt"))
-		{
-			Assert.Equal(0u, Module1.ZipAdd(zip, nameInZip, file));
-		}
-		fixed (char* nameInZip = "data/missing.bin", file = Path.Combine(folder, "missing.bin"))
-		{
-			Assert.NotEqual(0u, Module1.ZipAdd(zip, nameInZip, file));
-		}
-		fixed (char* nameInZip = "data/b.bin", file = Path.Combine(folder, "b.bin"))
-		{
-			Assert.Equal(0u, Module1.ZipAdd(zip, nameInZip, file));
-		}
+		void* zip = Host.CreateZip(path, password);
+		Assert.Equal(0u, Host.ZipAdd(zip, "docs/a.txt", Path.Combine(folder, "a.txt")));
+		Assert.NotEqual(0u, Host.ZipAdd(zip, "data/missing.bin", Path.Combine(folder, "missing.bin")));
+		Assert.Equal(0u, Host.ZipAdd(zip, "data/b.bin", Path.Combine(folder, "b.bin")));
 		Module1.CloseZip(zip);
 		return path;
 	}
