@@ -377,31 +377,28 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool wk(FdExportType type, IFdReportExporter** pExporter)
 	{
-		fixed (FdExporterFactory* factory = &exporterFactory)
-		{
-			std.cs classInfo;
-			for (GetClassInfoBegin(&factory->_classInfos, &classInfo); classInfo._Ptr != factory->_classInfos._Mypair._Mylast; classInfo._Ptr++)
-			{
-				if (((delegate*<FdExportType, bool>)classInfo._Ptr->SupportsType)(type))
-				{
-					*pExporter = ((delegate*<IFdReportExporter*>)classInfo._Ptr->Create)();
-					return true;
-				}
-			}
-		}
-		return false;
+		return CreateExporter(type, null, pExporter);
 	}
 
 	/// <summary>A new exporter of the kind that supports type and writes reportType.</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool wl(FdExportType type, FdReportType reportType, IFdReportExporter** pExporter)
 	{
+		return CreateExporter(type, &reportType, pExporter);
+	}
+
+	/// <summary>
+	/// Walks the registry for the first kind that supports type and, unless reportType is null,
+	/// writes *reportType; hands out a new exporter of it. False when no kind fits.
+	/// </summary>
+	internal unsafe static bool CreateExporter(FdExportType type, FdReportType* reportType, IFdReportExporter** pExporter)
+	{
 		fixed (FdExporterFactory* factory = &exporterFactory)
 		{
 			std.cs classInfo;
 			for (GetClassInfoBegin(&factory->_classInfos, &classInfo); classInfo._Ptr != factory->_classInfos._Mypair._Mylast; classInfo._Ptr++)
 			{
-				if (((delegate*<FdExportType, bool>)classInfo._Ptr->SupportsType)(type) && ((delegate*<FdReportType>)classInfo._Ptr->ReportType)() == reportType)
+				if (((delegate*<FdExportType, bool>)classInfo._Ptr->SupportsType)(type) && (reportType == null || ((delegate*<FdReportType>)classInfo._Ptr->ReportType)() == *reportType))
 				{
 					*pExporter = ((delegate*<IFdReportExporter*>)classInfo._Ptr->Create)();
 					return true;
