@@ -485,7 +485,9 @@ internal partial class Module1
 		// The font size is read in points, so one call gives the same layout size whatever the DPI
 		// of the window.
 		Font font = new Font(family, fontSize, fontStyle, GraphicsUnit.Point);
-		graphics = Graphics.FromHwnd(Process.GetCurrentProcess().MainWindowHandle);
+		Process process = Process.GetCurrentProcess();
+		graphics = Graphics.FromHwnd(process.MainWindowHandle);
+		process.Dispose();
 		if (graphics == null)
 		{
 			font = null;
@@ -501,9 +503,12 @@ internal partial class Module1
 		// matching units.
 		digitSize = graphics.MeasureString("0", font);
 		digitWidth = digitSize.Width;
-		*width = (int)(textSize.Width * digitWidth * 3.125);
+		*width = (int)(textSize.Width / digitWidth * 3.125);
 		digitHeight = digitSize.Height;
-		*height = (int)(textSize.Height * digitHeight * 3.125);
+		*height = (int)(textSize.Height / digitHeight * 3.125);
+		font.Dispose();
+		family.Dispose();
+		graphics.Dispose();
 		// The result is always true, so callers can only rely on the width and height written out.
 		return true;
 	}

@@ -132,6 +132,10 @@ public unsafe class TextAndPathTests
 		Assert.True(longWidth > shortWidth);
 		Assert.True(boldWidth >= longWidth);
 		Assert.True(height > 0);
+		// Sizes are in steps of the digit "0": the digit itself measures 3.125 of them each way.
+		Module1.FdCalcStringSize("0", &shortWidth, &height, "DejaVu Sans", false, false, 10f);
+		Assert.Equal(3, shortWidth);
+		Assert.Equal(3, height);
 	}
 
 	[Fact]
