@@ -132,7 +132,7 @@ public unsafe class TextAndPathTests
 		Assert.True(longWidth > shortWidth);
 		Assert.True(boldWidth >= longWidth);
 		Assert.True(height > 0);
-		// Sizes are in steps of the digit "0": the digit itself measures 3.125 of them each way.
+		// Sizes count 3.125 units to the digit "0", so the digit itself measures 3 (cut to an int) each way.
 		Module1.FdCalcStringSize("0", &shortWidth, &height, "DejaVu Sans", false, false, 10f);
 		Assert.Equal(3, shortWidth);
 		Assert.Equal(3, height);
