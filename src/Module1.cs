@@ -16,10 +16,10 @@ internal partial class Module1
 	internal static int uninitialized;
 
 	[FixedAddressValueType]
-	internal static b.Progress initializedNative;
+	internal static CrtImplementationDetails.Progress initializedNative;
 
 	[FixedAddressValueType]
-	internal static b.Progress initializedPerAppDomain;
+	internal static CrtImplementationDetails.Progress initializedPerAppDomain;
 
 	[FixedAddressValueType]
 	internal static int initialized;
@@ -28,10 +28,10 @@ internal partial class Module1
 	internal static bool isDefaultDomain;
 
 	[FixedAddressValueType]
-	internal static b.Progress initializedVtables;
+	internal static CrtImplementationDetails.Progress initializedVtables;
 
 	[FixedAddressValueType]
-	internal static b.Progress initializedPerProcess;
+	internal static CrtImplementationDetails.Progress initializedPerProcess;
 
 	[FixedAddressValueType]
 	internal unsafe static void* __onexitend_app_domain;
@@ -1208,22 +1208,22 @@ internal partial class Module1
 	/// </summary>
 	internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException)
 	{
-		throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+		throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
 	}
 
 	internal static void ThrowModuleLoadException(string errorMessage)
 	{
-		throw new b.ModuleLoadException(errorMessage);
+		throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
 	}
 
 	internal static void ThrowModuleLoadException(string errorMessage, Exception innerException)
 	{
-		throw new b.ModuleLoadException(errorMessage, innerException);
+		throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
 	}
 
 	internal static void RegisterModuleUninitializer(EventHandler handler)
 	{
-		b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+		CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1255,7 +1255,7 @@ internal partial class Module1
 	internal static bool NeedsNativeInitialization()
 	{
 		int needed;
-		if ((ads() && !sx) || (adt() && !td && (int)__scrt_current_native_startup_state == 0))
+		if ((HasPerProcessInitializers() && !perProcessInitialized) || (HasNativeInitializers() && !nativeInitialized && (int)__scrt_current_native_startup_state == 0))
 		{
 			needed = 1;
 		}
@@ -1269,7 +1269,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool NeedsUninitialization()
 	{
-		return sv;
+		return defaultDomainEntered;
 	}
 
 	internal static void ResetInitialized()
@@ -1289,36 +1289,36 @@ internal partial class Module1
 
 	internal static void ResetInitializedVtables()
 	{
-		initializedVtables = (b.Progress)0;
+		initializedVtables = (CrtImplementationDetails.Progress)0;
 	}
 
 	internal static void ResetInitializedNative()
 	{
-		initializedNative = (b.Progress)0;
+		initializedNative = (CrtImplementationDetails.Progress)0;
 	}
 
 	internal static void ResetInitializedPerProcess()
 	{
-		initializedPerProcess = (b.Progress)0;
+		initializedPerProcess = (CrtImplementationDetails.Progress)0;
 	}
 
 	internal static void ResetInitializedPerAppDomain()
 	{
-		initializedPerAppDomain = (b.Progress)0;
+		initializedPerAppDomain = (CrtImplementationDetails.Progress)0;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static void InitializeDefaultAppDomain(b.LanguageSupport* self)
+	internal unsafe static void InitializeDefaultAppDomain(CrtImplementationDetails.LanguageSupport* self)
 	{
-		SetMessageText((dt*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		adw();
+		SetMessageText((MessageTextHandle*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		KeepAliveInDefaultDomain();
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void InitializeUninitializer(b.LanguageSupport* self)
+	internal unsafe static void InitializeUninitializer(CrtImplementationDetails.LanguageSupport* self)
 	{
-		SetMessageText((dt*)self, "The C++ module failed to load during registration for the unload events.\n");
+		SetMessageText((MessageTextHandle*)self, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterModuleUninitializer(new EventHandler(DomainUnload));
 	}
 
@@ -1330,20 +1330,21 @@ internal partial class Module1
 
 	/// <summary>
 	/// The order matters. The exit callbacks run first, then the native runtime is shut down, but
-	/// only when ta is set, and ta is cleared so the shutdown does not run twice.
+	/// only when nativeInitializedByModule is set, and nativeInitializedByModule is cleared so the
+	/// shutdown does not run twice.
 	/// </summary>
 	[SecurityCritical]
 	internal unsafe static int DefaultDomainExitCallback(void* cookie)
 	{
 		_exit_callback();
-		sx = false;
-		if (ta)
+		perProcessInitialized = false;
+		if (nativeInitializedByModule)
 		{
 			_cexit();
 			__scrt_current_native_startup_state = (__scrt_native_startup_state)0;
-			ta = false;
+			nativeInitializedByModule = false;
 		}
-		td = false;
+		nativeInitialized = false;
 		return 0;
 	}
 
@@ -1358,11 +1359,11 @@ internal partial class Module1
 		{
 			// The domain count is decremented before the callbacks run. Only the domain that
 			// brings it to zero runs the process-wide teardown.
-			bool lastDomain = Interlocked.Decrement(ref sy) == 0;
+			bool lastDomain = Interlocked.Decrement(ref domainCount) == 0;
 			RunAppExitCallback();
 			if (lastDomain)
 			{
-				aen();
+				UninitializeDefaultDomain();
 			}
 		}
 	}
@@ -1370,17 +1371,17 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[SecurityCritical]
-	internal unsafe static void Cleanup(b.LanguageSupport* self, Exception innerException)
+	internal unsafe static void Cleanup(CrtImplementationDetails.LanguageSupport* self, Exception innerException)
 	{
 		// Undoes the domain-count increment made in InitializeLanguageSupport. It runs only when
 		// that increment is known to have happened.
 		try
 		{
-			bool lastDomain = Interlocked.Decrement(ref sy) == 0;
+			bool lastDomain = Interlocked.Decrement(ref domainCount) == 0;
 			RunAppExitCallback();
 			if (lastDomain)
 			{
-				aen();
+				UninitializeDefaultDomain();
 			}
 		}
 		catch (Exception nestedException)
@@ -1394,22 +1395,22 @@ internal partial class Module1
 	}
 
 	[SecurityCritical]
-	internal unsafe static b.LanguageSupport* ConstructLanguageSupport(b.LanguageSupport* self)
+	internal unsafe static CrtImplementationDetails.LanguageSupport* ConstructLanguageSupport(CrtImplementationDetails.LanguageSupport* self)
 	{
-		InitMessageText((dt*)self);
+		InitMessageText((MessageTextHandle*)self);
 		return self;
 	}
 
 	[SecurityCritical]
-	internal unsafe static void DestructLanguageSupport(b.LanguageSupport* self)
+	internal unsafe static void DestructLanguageSupport(CrtImplementationDetails.LanguageSupport* self)
 	{
-		FreeMessageText((dt*)self);
+		FreeMessageText((MessageTextHandle*)self);
 	}
 
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void InitializeLanguageSupport(b.LanguageSupport* self)
+	internal unsafe static void InitializeLanguageSupport(CrtImplementationDetails.LanguageSupport* self)
 	{
 		bool flag = false;
 		// The increment sits in the finally block of an empty try inside a constrained region.
@@ -1419,17 +1420,17 @@ internal partial class Module1
 		{
 			// The message text is set before each stage so that a failure reports where
 			// initialization stopped.
-			SetMessageText((dt*)self, "The C++ module failed to load.\n");
+			SetMessageText((MessageTextHandle*)self, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
 			}
 			finally
 			{
-				Interlocked.Increment(ref sy);
+				Interlocked.Increment(ref domainCount);
 				flag = true;
 			}
-			aek(self);
+			InitializeStages(self);
 		}
 		catch (Exception innerException)
 		{
@@ -1441,7 +1442,7 @@ internal partial class Module1
 			}
 			// The message text is whatever stage was set last, so the load exception names the
 			// step that failed.
-			ThrowModuleLoadException(GetMessageText((dt*)self), innerException);
+			ThrowModuleLoadException(GetMessageText((MessageTextHandle*)self), innerException);
 		}
 		catch
 		{
@@ -1449,12 +1450,12 @@ internal partial class Module1
 			{
 				Cleanup(self, null);
 			}
-			ThrowModuleLoadException(GetMessageText((dt*)self), null);
+			ThrowModuleLoadException(GetMessageText((MessageTextHandle*)self), null);
 		}
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static string GetMessageText(dt* self)
+	internal unsafe static string GetMessageText(MessageTextHandle* self)
 	{
 		IntPtr ptr = new IntPtr(*(long*)self);
 		GCHandle handle = (GCHandle)ptr;
@@ -1463,7 +1464,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static dt* SetMessageText(dt* self, string value)
+	internal unsafe static MessageTextHandle* SetMessageText(MessageTextHandle* self, string value)
 	{
 		IntPtr ptr = new IntPtr(*(long*)self);
 		GCHandle handle = (GCHandle)ptr;
@@ -1473,7 +1474,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void FreeMessageText(dt* self)
+	internal unsafe static void FreeMessageText(MessageTextHandle* self)
 	{
 		IntPtr ptr = new IntPtr(*(long*)self);
 		GCHandle handle = (GCHandle)ptr;
@@ -1483,7 +1484,7 @@ internal partial class Module1
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static dt* InitMessageText(dt* self)
+	internal unsafe static MessageTextHandle* InitMessageText(MessageTextHandle* self)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(long*)self = intPtr.ToInt64();
@@ -1509,7 +1510,7 @@ internal partial class Module1
 	{
 		// The stored handle is cleared before the new lock object is set.
 		lockHandle = null;
-		afa(value);
+		SetLockHandle(value);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1518,7 +1519,7 @@ internal partial class Module1
 	internal static bool IsLockInitialized()
 	{
 		int exists;
-		if (afb() == null)
+		if (GetLockObject() == null)
 		{
 			exists = 0;
 		}
@@ -1552,7 +1553,7 @@ internal partial class Module1
 		lockRefCount--;
 		if (lockRefCount == 0)
 		{
-			afc();
+			DestroyLockHandle();
 		}
 	}
 
@@ -1560,14 +1561,14 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static void EnterLock()
 	{
-		Monitor.Enter(afb());
+		Monitor.Enter(GetLockObject());
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
 	internal static void ExitLock()
 	{
-		Monitor.Exit(afb());
+		Monitor.Exit(GetLockObject());
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1630,9 +1631,9 @@ internal partial class Module1
 			IntPtr intPtr = Marshal.AllocHGlobal(256);
 			// The list start is stored encoded with EncodePointer and must be passed through
 			// DecodePointer before use. Setting end equal to start marks the list as empty.
-			tp = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
-			tt = tp;
-			tq = 32uL;
+			__onexitbegin_m = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size = 32uL;
 			result = 1;
 		}
 		return result;
@@ -1656,7 +1657,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static ModuleHandle GetThisModuleHandle()
 	{
-		return typeof(b.ThisModule).Module.ModuleHandle;
+		return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
 	}
 
 	[SecurityCritical]

@@ -6,7 +6,7 @@ internal partial class Module1
 	/// </summary>
 	unsafe static Module1()
 	{
-		b.LanguageSupport languageSupport;
+		CrtImplementationDetails.LanguageSupport languageSupport;
 		ConstructLanguageSupport(&languageSupport);
 		try
 		{

@@ -1,13 +1,13 @@
 // Stand-in for the C++/CLI runtime support that a mixed module is linked with: the staged start
-// (aek), the per-process and per-app-domain exit lists, the lock that guards them, the exceptions
-// a failed start throws and the uninitializer that runs the module's exit work when the domain
-// unloads or the process ends. Written from what Module1.cs calls.
+// (InitializeStages), the per-process and per-app-domain exit lists, the lock that guards them,
+// the exceptions a failed start throws and the uninitializer that runs the module's exit work when
+// the domain unloads or the process ends. Written from what Module1.cs calls.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
-namespace b
+namespace CrtImplementationDetails
 {
 	/// <summary>0 not started, 1 started, 2 finished.</summary>
 	internal enum Progress
@@ -82,7 +82,7 @@ namespace b
 	/// </summary>
 	internal struct LanguageSupport
 	{
-		internal dt _messageText;
+		internal MessageTextHandle _messageText;
 	}
 
 	internal class ThisModule
@@ -91,7 +91,7 @@ namespace b
 }
 
 /// <summary>Holds a GCHandle to the start's message text.</summary>
-internal struct dt
+internal struct MessageTextHandle
 {
 	internal long _handle;
 }
@@ -108,19 +108,19 @@ internal partial class Module1
 	internal static __scrt_native_startup_state __scrt_current_native_startup_state;
 
 	/// <summary>The per-process part is initialised.</summary>
-	internal static bool sx;
+	internal static bool perProcessInitialized;
 
 	/// <summary>The native part is initialised.</summary>
-	internal static bool td;
+	internal static bool nativeInitialized;
 
 	/// <summary>The native part was initialised by this module's own start.</summary>
-	internal static bool ta;
+	internal static bool nativeInitializedByModule;
 
 	/// <summary>The default domain was entered.</summary>
-	internal static bool sv;
+	internal static bool defaultDomainEntered;
 
 	/// <summary>The count of domains the module has started in.</summary>
-	internal static int sy;
+	internal static int domainCount;
 
 	/// <summary>
 	/// Begin and end of the per-process exit list, both encoded, each entry an encoded
@@ -128,25 +128,25 @@ internal partial class Module1
 	/// pointer to a function-pointer type.
 	/// </summary>
 	[FixedAddressValueType]
-	internal unsafe static void* tp;
+	internal unsafe static void* __onexitbegin_m;
 
 	[FixedAddressValueType]
-	internal unsafe static void* tt;
+	internal unsafe static void* __onexitend_m;
 
 	/// <summary>The capacity of the per-process exit list, in entries.</summary>
 	[FixedAddressValueType]
-	internal static ulong tq;
+	internal static ulong __exit_list_size;
 
 	/// <summary>The module has per-process initialisers: the exporter registry.</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool ads()
+	internal static bool HasPerProcessInitializers()
 	{
 		return true;
 	}
 
 	/// <summary>The module has no native initialisers.</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool adt()
+	internal static bool HasNativeInitializers()
 	{
 		return false;
 	}
@@ -155,42 +155,42 @@ internal partial class Module1
 	/// The staged start. Each stage names itself in the message text, so that a failure reports
 	/// where the start stopped, and marks its progress as started, then finished.
 	/// </summary>
-	internal unsafe static void aek(b.LanguageSupport* self)
+	internal unsafe static void InitializeStages(CrtImplementationDetails.LanguageSupport* self)
 	{
 		isDefaultDomain = AppDomain.CurrentDomain.IsDefaultAppDomain();
-		SetMessageText((dt*)self, "The C++ module failed to load during vtable initialization.\n");
-		initializedVtables = (b.Progress)1;
-		initializedVtables = (b.Progress)2;
+		SetMessageText((MessageTextHandle*)self, "The C++ module failed to load during vtable initialization.\n");
+		initializedVtables = (CrtImplementationDetails.Progress)1;
+		initializedVtables = (CrtImplementationDetails.Progress)2;
 		InitializeDefaultAppDomain(self);
-		SetMessageText((dt*)self, "The C++ module failed to load during native initialization.\n");
-		initializedNative = (b.Progress)1;
-		initializedNative = (b.Progress)2;
-		SetMessageText((dt*)self, "The C++ module failed to load during process initialization.\n");
-		initializedPerProcess = (b.Progress)1;
+		SetMessageText((MessageTextHandle*)self, "The C++ module failed to load during native initialization.\n");
+		initializedNative = (CrtImplementationDetails.Progress)1;
+		initializedNative = (CrtImplementationDetails.Progress)2;
+		SetMessageText((MessageTextHandle*)self, "The C++ module failed to load during process initialization.\n");
+		initializedPerProcess = (CrtImplementationDetails.Progress)1;
 		if (NeedsNativeInitialization())
 		{
 			_initatexit_m();
 			InitExporterFactory();
 			RegisterExporterFactoryCleanup();
-			sx = true;
+			perProcessInitialized = true;
 		}
-		sv = true;
-		initializedPerProcess = (b.Progress)2;
-		SetMessageText((dt*)self, "The C++ module failed to load during appdomain initialization.\n");
-		initializedPerAppDomain = (b.Progress)1;
+		defaultDomainEntered = true;
+		initializedPerProcess = (CrtImplementationDetails.Progress)2;
+		SetMessageText((MessageTextHandle*)self, "The C++ module failed to load during appdomain initialization.\n");
+		initializedPerAppDomain = (CrtImplementationDetails.Progress)1;
 		_initatexit_app_domain();
-		initializedPerAppDomain = (b.Progress)2;
+		initializedPerAppDomain = (CrtImplementationDetails.Progress)2;
 		initialized = 1;
 		InitializeUninitializer(self);
 	}
 
 	/// <summary>Runs the keep-alive in the default domain, here the only one.</summary>
-	internal unsafe static void adw()
+	internal unsafe static void KeepAliveInDefaultDomain()
 	{
 		DefaultDomainKeepAlive(null);
 	}
 
-	internal unsafe static void aen()
+	internal unsafe static void UninitializeDefaultDomain()
 	{
 		if (NeedsUninitialization())
 		{
@@ -204,24 +204,24 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static int _atexit_m(delegate*<void> func)
 	{
-		if (tq == 0 || !TryEnterLock())
+		if (__exit_list_size == 0 || !TryEnterLock())
 		{
 			return -1;
 		}
 		try
 		{
-			void** begin = (void**)DecodePointer(tp);
-			void** end = (void**)DecodePointer(tt);
+			void** begin = (void**)DecodePointer(__onexitbegin_m);
+			void** end = (void**)DecodePointer(__onexitend_m);
 			ulong count = (ulong)(end - begin);
-			if (count == tq)
+			if (count == __exit_list_size)
 			{
-				tq *= 2;
-				begin = (void**)Marshal.ReAllocHGlobal((IntPtr)begin, (IntPtr)(long)(tq * 8)).ToPointer();
+				__exit_list_size *= 2;
+				begin = (void**)Marshal.ReAllocHGlobal((IntPtr)begin, (IntPtr)(long)(__exit_list_size * 8)).ToPointer();
 				end = begin + count;
 			}
 			*end = EncodePointer(func);
-			tp = EncodePointer(begin);
-			tt = EncodePointer(end + 1);
+			__onexitbegin_m = EncodePointer(begin);
+			__onexitend_m = EncodePointer(end + 1);
 			return 0;
 		}
 		finally
@@ -233,7 +233,7 @@ internal partial class Module1
 	/// <summary>Runs the per-process exit list, last entry first, and frees it.</summary>
 	internal unsafe static void _exit_callback()
 	{
-		RunExitList(ref tp, ref tt, ref tq);
+		RunExitList(ref __onexitbegin_m, ref __onexitend_m, ref __exit_list_size);
 	}
 
 	/// <summary>Runs the per-app-domain exit list, last entry first, and frees it.</summary>
@@ -264,20 +264,20 @@ internal partial class Module1
 	}
 
 	/// <summary>Keeps value as the lock object, through a GCHandle in lockHandle.</summary>
-	internal unsafe static void afa(object value)
+	internal unsafe static void SetLockHandle(object value)
 	{
 		lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
 	}
 
 	/// <summary>The lock object, or null when there is none.</summary>
-	internal static object afb()
+	internal static object GetLockObject()
 	{
 		ValueType handle = GetLockHandle();
 		return handle == null ? null : ((GCHandle)handle).Target;
 	}
 
 	/// <summary>Frees the lock object's handle.</summary>
-	internal unsafe static void afc()
+	internal unsafe static void DestroyLockHandle()
 	{
 		if (lockHandle != null)
 		{

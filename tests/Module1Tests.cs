@@ -16,8 +16,8 @@ public unsafe class ModuleStartTests
 	public void StartRegistersTheRegistryCleanupAndDomainUnloadRunsItOnce()
 	{
 		Assert.Equal(1, Module1.initialized);
-		void** begin = (void**)Module1.DecodePointer(Module1.tp);
-		void** end = (void**)Module1.DecodePointer(Module1.tt);
+		void** begin = (void**)Module1.DecodePointer(Module1.__onexitbegin_m);
+		void** end = (void**)Module1.DecodePointer(Module1.__onexitend_m);
 		Assert.Equal(1, end - begin);
 		Assert.True(Module1.DecodePointer(*begin) == (delegate*<void>)&Module1.wi);
 		Module1.FdRegisterDefaultExporters();
