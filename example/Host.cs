@@ -12,15 +12,15 @@ internal static unsafe class Host
 	/// <summary>Begin, the label, the header, each row, End, then save under path.</summary>
 	internal static bool WriteReport(IFdReportExporter* exporter, string label, string[] header, string[][] rows, string path)
 	{
-		std.at* labelText = NewString(label);
-		std.dc* headerTexts = NewStrings(header);
+		std.basic_string* labelText = NewString(label);
+		std.string_vector* headerTexts = NewStrings(header);
 		bool written = ((delegate*<IFdReportExporter*, bool>)exporter->Begin)(exporter)
-			&& ((delegate*<IFdReportExporter*, std.at*, bool>)exporter->WriteLabel)(exporter, labelText)
-			&& ((delegate*<IFdReportExporter*, std.dc*, bool>)exporter->WriteHeader)(exporter, headerTexts);
+			&& ((delegate*<IFdReportExporter*, std.basic_string*, bool>)exporter->WriteLabel)(exporter, labelText)
+			&& ((delegate*<IFdReportExporter*, std.string_vector*, bool>)exporter->WriteHeader)(exporter, headerTexts);
 		foreach (string[] row in rows)
 		{
-			std.dc* rowTexts = NewStrings(row);
-			written = written && ((delegate*<IFdReportExporter*, std.dc*, bool>)exporter->WriteData)(exporter, rowTexts);
+			std.string_vector* rowTexts = NewStrings(row);
+			written = written && ((delegate*<IFdReportExporter*, std.string_vector*, bool>)exporter->WriteData)(exporter, rowTexts);
 			FreeStrings(rowTexts);
 		}
 		written = written && ((delegate*<IFdReportExporter*, bool>)exporter->End)(exporter);
@@ -51,17 +51,17 @@ internal static unsafe class Host
 		}
 	}
 
-	internal static std.at* NewString(string text)
+	internal static std.basic_string* NewString(string text)
 	{
-		std.at* result = (std.at*)Marshal.AllocHGlobal(sizeof(std.at));
+		std.basic_string* result = (std.basic_string*)Marshal.AllocHGlobal(sizeof(std.basic_string));
 		FillString(result, text);
 		return result;
 	}
 
-	internal static std.dc* NewStrings(params string[] texts)
+	internal static std.string_vector* NewStrings(params string[] texts)
 	{
-		std.dc* result = (std.dc*)Marshal.AllocHGlobal(sizeof(std.dc));
-		result->_Myfirst = (std.at*)Marshal.AllocHGlobal(Math.Max(1, texts.Length) * sizeof(std.at));
+		std.string_vector* result = (std.string_vector*)Marshal.AllocHGlobal(sizeof(std.string_vector));
+		result->_Myfirst = (std.basic_string*)Marshal.AllocHGlobal(Math.Max(1, texts.Length) * sizeof(std.basic_string));
 		result->_Mylast = result->_Myend = result->_Myfirst + texts.Length;
 		for (int i = 0; i < texts.Length; i++)
 		{
@@ -70,23 +70,23 @@ internal static unsafe class Host
 		return result;
 	}
 
-	internal static void FreeString(std.at* text)
+	internal static void FreeString(std.basic_string* text)
 	{
-		Module1.uv(text, true, 0uL);
+		Module1.ReleaseString(text, true, 0uL);
 		Marshal.FreeHGlobal((IntPtr)text);
 	}
 
-	internal static void FreeStrings(std.dc* texts)
+	internal static void FreeStrings(std.string_vector* texts)
 	{
-		for (std.at* text = texts->_Myfirst; text != texts->_Mylast; text++)
+		for (std.basic_string* text = texts->_Myfirst; text != texts->_Mylast; text++)
 		{
-			Module1.uv(text, true, 0uL);
+			Module1.ReleaseString(text, true, 0uL);
 		}
 		Marshal.FreeHGlobal((IntPtr)texts->_Myfirst);
 		Marshal.FreeHGlobal((IntPtr)texts);
 	}
 
-	private static void FillString(std.at* result, string text)
+	private static void FillString(std.basic_string* result, string text)
 	{
 		byte[] bytes = Encoding.UTF8.GetBytes(text + "\0");
 		result->_Ptr = (sbyte*)Marshal.AllocHGlobal(bytes.Length);

@@ -47,13 +47,13 @@ internal unsafe struct IFdReportExporter
 	/// <summary>delegate*&lt;IFdReportExporter*, bool&gt;</summary>
 	internal void* Begin;
 
-	/// <summary>delegate*&lt;IFdReportExporter*, std.at*, bool&gt;</summary>
+	/// <summary>delegate*&lt;IFdReportExporter*, std.basic_string*, bool&gt;</summary>
 	internal void* WriteLabel;
 
-	/// <summary>delegate*&lt;IFdReportExporter*, std.dc*, bool&gt;</summary>
+	/// <summary>delegate*&lt;IFdReportExporter*, std.string_vector*, bool&gt;</summary>
 	internal void* WriteHeader;
 
-	/// <summary>delegate*&lt;IFdReportExporter*, std.dc*, bool&gt;</summary>
+	/// <summary>delegate*&lt;IFdReportExporter*, std.string_vector*, bool&gt;</summary>
 	internal void* WriteData;
 
 	/// <summary>delegate*&lt;IFdReportExporter*, bool&gt;</summary>
@@ -132,7 +132,7 @@ internal struct FdEscapeWaysXLS
 /// <summary>The registry of report kinds.</summary>
 internal struct FdExporterFactory
 {
-	internal std.ct _classInfos;
+	internal std.class_info_vector _classInfos;
 
 	internal unsafe struct ClassInfo
 	{
@@ -164,9 +164,9 @@ internal partial class Module1
 		self->_columns = 0;
 		self->_base._base.SaveAs = (delegate*<FdXLSExporter*, char*, bool>)&XLSSaveAs;
 		self->_base.Begin = (delegate*<FdXLSExporter*, bool>)&XLSBegin;
-		self->_base.WriteLabel = (delegate*<FdXLSExporter*, std.at*, bool>)&XLSWriteLabel;
-		self->_base.WriteHeader = (delegate*<FdXLSExporter*, std.dc*, bool>)&XLSWriteHeader;
-		self->_base.WriteData = (delegate*<FdXLSExporter*, std.dc*, bool>)&XLSWriteData;
+		self->_base.WriteLabel = (delegate*<FdXLSExporter*, std.basic_string*, bool>)&XLSWriteLabel;
+		self->_base.WriteHeader = (delegate*<FdXLSExporter*, std.string_vector*, bool>)&XLSWriteHeader;
+		self->_base.WriteData = (delegate*<FdXLSExporter*, std.string_vector*, bool>)&XLSWriteData;
 		self->_base.End = (delegate*<FdXLSExporter*, bool>)&XLSEnd;
 	}
 
@@ -188,7 +188,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool XLSWriteLabel(FdXLSExporter* self, std.at* label)
+	internal unsafe static bool XLSWriteLabel(FdXLSExporter* self, std.basic_string* label)
 	{
 		GetWorksheet(&self->_worksheet).Cells[self->_row, 0].Value = StringToManaged(label);
 		self->_labelRow = self->_row++;
@@ -196,25 +196,25 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool XLSWriteHeader(FdXLSExporter* self, std.dc* header)
+	internal unsafe static bool XLSWriteHeader(FdXLSExporter* self, std.string_vector* header)
 	{
 		return WriteRow(self, header, (FdLineStyle)2);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool XLSWriteData(FdXLSExporter* self, std.dc* data)
+	internal unsafe static bool XLSWriteData(FdXLSExporter* self, std.string_vector* data)
 	{
 		return WriteRow(self, data, (FdLineStyle)1);
 	}
 
 	/// <summary>Writes the strings into the next row, each cell bordered in style.</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool WriteRow(FdXLSExporter* self, std.dc* cells, FdLineStyle style)
+	internal unsafe static bool WriteRow(FdXLSExporter* self, std.string_vector* cells, FdLineStyle style)
 	{
 		ExcelWorksheet worksheet = GetWorksheet(&self->_worksheet);
 		LineStyle lineStyle = ToLineStyle(self, style);
 		int column = 0;
-		std.dh cell;
+		std.string_vector_iterator cell;
 		for (GetDataBegin(cells, &cell); cell._Ptr != cells->_Mylast; cell._Ptr++)
 		{
 			ExcelCell excelCell = worksheet.Cells[self->_row, column++];
@@ -259,9 +259,9 @@ internal partial class Module1
 		ConstructXLSExporter((FdXLSExporter*)self);
 		IFdReportExporter* slots = (IFdReportExporter*)self;
 		slots->Begin = (delegate*<db*, bool>)&ElemListBegin;
-		slots->WriteLabel = (delegate*<db*, std.at*, bool>)&ElemListWriteLabel;
-		slots->WriteHeader = (delegate*<db*, std.dc*, bool>)&ElemListWriteHeader;
-		slots->WriteData = (delegate*<db*, std.dc*, bool>)&ElemListWriteData;
+		slots->WriteLabel = (delegate*<db*, std.basic_string*, bool>)&ElemListWriteLabel;
+		slots->WriteHeader = (delegate*<db*, std.string_vector*, bool>)&ElemListWriteHeader;
+		slots->WriteData = (delegate*<db*, std.string_vector*, bool>)&ElemListWriteData;
 		slots->End = (delegate*<db*, bool>)&ElemListEnd;
 	}
 
@@ -269,9 +269,9 @@ internal partial class Module1
 	{
 		ConstructXLSExporter((FdXLSExporter*)self);
 		IFdReportExporter* slots = (IFdReportExporter*)self;
-		slots->WriteLabel = (delegate*<dd*, std.at*, bool>)&PLListVpWriteLabel;
-		slots->WriteHeader = (delegate*<dd*, std.dc*, bool>)&PLListVpWriteHeader;
-		slots->WriteData = (delegate*<dd*, std.dc*, bool>)&PLListVpWriteData;
+		slots->WriteLabel = (delegate*<dd*, std.basic_string*, bool>)&PLListVpWriteLabel;
+		slots->WriteHeader = (delegate*<dd*, std.string_vector*, bool>)&PLListVpWriteHeader;
+		slots->WriteData = (delegate*<dd*, std.string_vector*, bool>)&PLListVpWriteData;
 		slots->End = (delegate*<dd*, bool>)&PLListVpEnd;
 	}
 
@@ -279,9 +279,9 @@ internal partial class Module1
 	{
 		ConstructXLSExporter((FdXLSExporter*)self);
 		IFdReportExporter* slots = (IFdReportExporter*)self;
-		slots->WriteLabel = (delegate*<de*, std.at*, bool>)&AcListVpWriteLabel;
-		slots->WriteHeader = (delegate*<de*, std.dc*, bool>)&AcListVpWriteHeader;
-		slots->WriteData = (delegate*<de*, std.dc*, bool>)&AcListVpWriteData;
+		slots->WriteLabel = (delegate*<de*, std.basic_string*, bool>)&AcListVpWriteLabel;
+		slots->WriteHeader = (delegate*<de*, std.string_vector*, bool>)&AcListVpWriteHeader;
+		slots->WriteData = (delegate*<de*, std.string_vector*, bool>)&AcListVpWriteData;
 		slots->End = (delegate*<de*, bool>)&AcListVpEnd;
 	}
 
@@ -289,9 +289,9 @@ internal partial class Module1
 	{
 		ConstructXLSExporter((FdXLSExporter*)self);
 		IFdReportExporter* slots = (IFdReportExporter*)self;
-		slots->WriteLabel = (delegate*<df*, std.at*, bool>)&PLListCpWriteLabel;
-		slots->WriteHeader = (delegate*<df*, std.dc*, bool>)&PLListCpWriteHeader;
-		slots->WriteData = (delegate*<df*, std.dc*, bool>)&PLListCpWriteData;
+		slots->WriteLabel = (delegate*<df*, std.basic_string*, bool>)&PLListCpWriteLabel;
+		slots->WriteHeader = (delegate*<df*, std.string_vector*, bool>)&PLListCpWriteHeader;
+		slots->WriteData = (delegate*<df*, std.string_vector*, bool>)&PLListCpWriteData;
 		slots->End = (delegate*<df*, bool>)&PLListCpEnd;
 	}
 
@@ -395,7 +395,7 @@ internal partial class Module1
 	{
 		fixed (FdExporterFactory* factory = &exporterFactory)
 		{
-			std.cs classInfo;
+			std.class_info_vector_iterator classInfo;
 			for (GetClassInfoBegin(&factory->_classInfos, &classInfo); classInfo._Ptr != factory->_classInfos._Mypair._Mylast; classInfo._Ptr++)
 			{
 				if (((delegate*<FdExportType, bool>)classInfo._Ptr->SupportsType)(type) && (reportType == null || ((delegate*<FdReportType>)classInfo._Ptr->ReportType)() == *reportType))
@@ -413,13 +413,13 @@ internal partial class Module1
 	{
 		fixed (FdExporterFactory* factory = &exporterFactory)
 		{
-			std.cu* vector = &factory->_classInfos._Mypair;
+			std.class_info_vector_val* vector = &factory->_classInfos._Mypair;
 			DestroyClassInfoRange(&factory->_classInfos, vector->_Myfirst, vector->_Mylast);
 			if (vector->_Myfirst != null)
 			{
 				Marshal.FreeHGlobal((IntPtr)vector->_Myfirst);
 			}
-			*vector = default(std.cu);
+			*vector = default(std.class_info_vector_val);
 		}
 	}
 }

@@ -145,133 +145,133 @@ internal partial class Module1
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void DestroyOutputStream(std.ax* stream);
+	internal unsafe static extern void DestroyOutputStream(std.wostream* stream);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void DestroyStreamBuffer(std.az* buffer);
+	internal unsafe static extern void DestroyStreamBuffer(std.wstreambuf* buffer);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void DestroyIos(std.ba* ios);
+	internal unsafe static extern void DestroyIos(std.wios* ios);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern std.ax* ConstructOutputStream(std.ax* stream, std.az* buffer, int isStandard);
+	internal unsafe static extern std.wostream* ConstructOutputStream(std.wostream* stream, std.wstreambuf* buffer, int isStandard);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern char* BufferEback(std.az* buffer);
+	internal unsafe static extern char* BufferEback(std.wstreambuf* buffer);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void BufferSetp(std.az* buffer, char* first, char* next, char* last);
+	internal unsafe static extern void BufferSetp(std.wstreambuf* buffer, char* first, char* next, char* last);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void BufferSetp(std.az* buffer, char* first, char* last);
+	internal unsafe static extern void BufferSetp(std.wstreambuf* buffer, char* first, char* last);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void BufferPbump(std.az* buffer, int count);
+	internal unsafe static extern void BufferPbump(std.wstreambuf* buffer, int count);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern char* BufferGptr(std.az* buffer);
+	internal unsafe static extern char* BufferGptr(std.wstreambuf* buffer);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void BufferSetg(std.az* buffer, char* first, char* next, char* last);
+	internal unsafe static extern void BufferSetg(std.wstreambuf* buffer, char* first, char* next, char* last);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void BufferGbump(std.az* buffer, int count);
+	internal unsafe static extern void BufferGbump(std.wstreambuf* buffer, int count);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern char* BufferEgptr(std.az* buffer);
+	internal unsafe static extern char* BufferEgptr(std.wstreambuf* buffer);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern char* BufferPbase(std.az* buffer);
+	internal unsafe static extern char* BufferPbase(std.wstreambuf* buffer);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern char* BufferPptr(std.az* buffer);
+	internal unsafe static extern char* BufferPptr(std.wstreambuf* buffer);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern char* BufferEpptr(std.az* buffer);
+	internal unsafe static extern char* BufferEpptr(std.wstreambuf* buffer);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern char* BufferPninc(std.az* buffer);
+	internal unsafe static extern char* BufferPninc(std.wstreambuf* buffer);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern std.ba* ConstructIos(std.ba* ios);
+	internal unsafe static extern std.wios* ConstructIos(std.wios* ios);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern std.az* ConstructStreamBuffer(std.az* buffer);
+	internal unsafe static extern std.wstreambuf* ConstructStreamBuffer(std.wstreambuf* buffer);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern ushort BufferSputc(std.az* buffer, [MarshalAs(UnmanagedType.U2)] char ch);
+	internal unsafe static extern ushort BufferSputc(std.wstreambuf* buffer, [MarshalAs(UnmanagedType.U2)] char ch);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void IosClear(std.ba* ios, int state, [MarshalAs(UnmanagedType.U1)] bool reraise);
+	internal unsafe static extern void IosClear(std.wios* ios, int state, [MarshalAs(UnmanagedType.U1)] bool reraise);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern long BufferSputn(std.az* buffer, char* text, long count);
+	internal unsafe static extern long BufferSputn(std.wstreambuf* buffer, char* text, long count);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U2)]
-	internal unsafe static extern char IosFill(std.ba* ios);
+	internal unsafe static extern char IosFill(std.wios* ios);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern std.az* IosRdbuf(std.ba* ios);
+	internal unsafe static extern std.wstreambuf* IosRdbuf(std.wios* ios);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern std.ay* ConstructLocale(std.ay* locale);
+	internal unsafe static extern std.locale* ConstructLocale(std.locale* locale);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void DestroyLocale(std.ay* locale);
+	internal unsafe static extern void DestroyLocale(std.locale* locale);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern std.ay* IosGetloc(std.ba* ios);
+	internal unsafe static extern std.locale* IosGetloc(std.wios* ios);
 
 	[DllImport("msvcp140.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -603,11 +603,11 @@ internal partial class Module1
 		return stringBuilder.ToString();
 	}
 
-	internal unsafe static void InitStringValue(std.bb* self)
+	internal unsafe static void InitStringValue(std.string_val* self)
 	{
 	}
 
-	internal unsafe static void InitStringBuffer(std.bc._Bxty* self)
+	internal unsafe static void InitStringBuffer(std.string_buffer._Bxty* self)
 	{
 	}
 
@@ -616,7 +616,7 @@ internal partial class Module1
 	/// bit 2 clear sets 2, bit 8 maps to 8 and bit 4 maps to 16. For example, _Mode 1 gives 2,
 	/// _Mode 3 gives 0 and _Mode 0 gives 6.
 	/// </summary>
-	internal unsafe static int TranslateOpenMode(std.av* self, int _Mode)
+	internal unsafe static int TranslateOpenMode(std.wstringbuf* self, int _Mode)
 	{
 		int flags = 0;
 		int chosenFlags;
@@ -739,17 +739,17 @@ internal partial class Module1
 	/// Copies the first 8 bytes of the container into result, which forms the begin iterator. The
 	/// same pattern is used for the list and data begin helpers.
 	/// </summary>
-	internal unsafe static std.cs* GetClassInfoBegin(std.ct* self, std.cs* result)
+	internal unsafe static std.class_info_vector_iterator* GetClassInfoBegin(std.class_info_vector* self, std.class_info_vector_iterator* result)
 	{
 		*(long*)result = *(long*)self;
 		return result;
 	}
 
-	internal unsafe static void InitClassInfoVector(std.cu* self)
+	internal unsafe static void InitClassInfoVector(std.class_info_vector_val* self)
 	{
 	}
 
-	internal unsafe static void DestroyClassInfoRange(std.ct* self, FdExporterFactory.ClassInfo* _First, FdExporterFactory.ClassInfo* _Last)
+	internal unsafe static void DestroyClassInfoRange(std.class_info_vector* self, FdExporterFactory.ClassInfo* _First, FdExporterFactory.ClassInfo* _Last)
 	{
 	}
 
@@ -898,11 +898,11 @@ internal partial class Module1
 	/// <summary>
 	/// The self-assignment guard stops the string from copying over its own storage.
 	/// </summary>
-	internal unsafe static std.at* AssignString(std.at* self, std.at* _Right)
+	internal unsafe static std.basic_string* AssignString(std.basic_string* self, std.basic_string* _Right)
 	{
 		if (self != _Right)
 		{
-			uw(self, _Right, 0uL, ulong.MaxValue);
+			AssignSubstring(self, _Right, 0uL, ulong.MaxValue);
 		}
 		return self;
 	}
@@ -911,12 +911,12 @@ internal partial class Module1
 	/// The old contents are released before the move, and only when the source is a different
 	/// string.
 	/// </summary>
-	internal unsafe static std.at* MoveAssignString(std.at* self, std.at* _Right)
+	internal unsafe static std.basic_string* MoveAssignString(std.basic_string* self, std.basic_string* _Right)
 	{
 		if (self != _Right)
 		{
-			uv(self, true, 0uL);
-			va(self, _Right);
+			ReleaseString(self, true, 0uL);
+			TakeString(self, _Right);
 		}
 		return self;
 	}
@@ -928,19 +928,19 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ElemListWriteLabel(db* self, std.at* label)
+	internal unsafe static bool ElemListWriteLabel(db* self, std.basic_string* label)
 	{
 		return XLSWriteLabel((FdXLSExporter*)self, label);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ElemListWriteHeader(db* self, std.dc* header)
+	internal unsafe static bool ElemListWriteHeader(db* self, std.string_vector* header)
 	{
 		return XLSWriteHeader((FdXLSExporter*)self, header);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ElemListWriteData(db* self, std.dc* data)
+	internal unsafe static bool ElemListWriteData(db* self, std.string_vector* data)
 	{
 		return XLSWriteData((FdXLSExporter*)self, data);
 	}
@@ -952,19 +952,19 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool PLListVpWriteLabel(dd* self, std.at* label)
+	internal unsafe static bool PLListVpWriteLabel(dd* self, std.basic_string* label)
 	{
 		return XLSWriteLabel((FdXLSExporter*)self, label);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool PLListVpWriteHeader(dd* self, std.dc* header)
+	internal unsafe static bool PLListVpWriteHeader(dd* self, std.string_vector* header)
 	{
 		return XLSWriteHeader((FdXLSExporter*)self, header);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool PLListVpWriteData(dd* self, std.dc* data)
+	internal unsafe static bool PLListVpWriteData(dd* self, std.string_vector* data)
 	{
 		return XLSWriteData((FdXLSExporter*)self, data);
 	}
@@ -976,19 +976,19 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool AcListVpWriteLabel(de* self, std.at* label)
+	internal unsafe static bool AcListVpWriteLabel(de* self, std.basic_string* label)
 	{
 		return XLSWriteLabel((FdXLSExporter*)self, label);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool AcListVpWriteHeader(de* self, std.dc* header)
+	internal unsafe static bool AcListVpWriteHeader(de* self, std.string_vector* header)
 	{
 		return XLSWriteHeader((FdXLSExporter*)self, header);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool AcListVpWriteData(de* self, std.dc* data)
+	internal unsafe static bool AcListVpWriteData(de* self, std.string_vector* data)
 	{
 		return XLSWriteData((FdXLSExporter*)self, data);
 	}
@@ -1000,19 +1000,19 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool PLListCpWriteLabel(df* self, std.at* label)
+	internal unsafe static bool PLListCpWriteLabel(df* self, std.basic_string* label)
 	{
 		return XLSWriteLabel((FdXLSExporter*)self, label);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool PLListCpWriteHeader(df* self, std.dc* header)
+	internal unsafe static bool PLListCpWriteHeader(df* self, std.string_vector* header)
 	{
 		return XLSWriteHeader((FdXLSExporter*)self, header);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool PLListCpWriteData(df* self, std.dc* data)
+	internal unsafe static bool PLListCpWriteData(df* self, std.string_vector* data)
 	{
 		return XLSWriteData((FdXLSExporter*)self, data);
 	}
@@ -1029,18 +1029,18 @@ internal partial class Module1
 		return XLSBegin((FdXLSExporter*)self);
 	}
 
-	internal unsafe static std.dj* GetListBegin(std.cz* self, std.dj* result)
+	internal unsafe static std.pointer_vector_iterator* GetListBegin(std.pointer_vector* self, std.pointer_vector_iterator* result)
 	{
 		*(long*)result = *(long*)self;
 		return result;
 	}
 
-	internal unsafe static void DestroyList(std.cz* self)
+	internal unsafe static void DestroyList(std.pointer_vector* self)
 	{
-		abm(self);
+		ReleasePointerVector(self);
 	}
 
-	internal unsafe static std.dh* GetDataBegin(std.dc* self, std.dh* result)
+	internal unsafe static std.string_vector_iterator* GetDataBegin(std.string_vector* self, std.string_vector_iterator* result)
 	{
 		*(long*)result = *(long*)self;
 		return result;

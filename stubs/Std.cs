@@ -1,6 +1,6 @@
-// Stand-in for the pieces of the C++ standard library the module uses: std::string (at), the vector
-// of strings (dc) and its iterator (dh), the registry's vector of ClassInfo (ct, its value part cu,
-// its iterator cs), a vector with its iterator (cz, dj), and the stream, locale and string-buffer
+// Stand-in for the pieces of the C++ standard library the module uses: std::string (basic_string),
+// the vector of strings and its iterator, the registry's vector of ClassInfo (with its value part
+// and iterator), a vector of pointers with its iterator, and the stream, locale and string-buffer
 // types that appear only in extern signatures. Storage comes from Marshal.AllocHGlobal; zeroed memory
 // is an empty string or vector. There is no small-string buffer: the chars always sit in storage.
 using System;
@@ -9,7 +9,7 @@ using System.Text;
 
 namespace std
 {
-	internal unsafe struct at
+	internal unsafe struct basic_string
 	{
 		internal sbyte* _Ptr;
 
@@ -18,21 +18,21 @@ namespace std
 		internal ulong _Myres;
 	}
 
-	internal unsafe struct dc
+	internal unsafe struct string_vector
 	{
-		internal at* _Myfirst;
+		internal basic_string* _Myfirst;
 
-		internal at* _Mylast;
+		internal basic_string* _Mylast;
 
-		internal at* _Myend;
+		internal basic_string* _Myend;
 	}
 
-	internal unsafe struct dh
+	internal unsafe struct string_vector_iterator
 	{
-		internal at* _Ptr;
+		internal basic_string* _Ptr;
 	}
 
-	internal unsafe struct cu
+	internal unsafe struct class_info_vector_val
 	{
 		internal FdExporterFactory.ClassInfo* _Myfirst;
 
@@ -41,17 +41,17 @@ namespace std
 		internal FdExporterFactory.ClassInfo* _Myend;
 	}
 
-	internal struct ct
+	internal struct class_info_vector
 	{
-		internal cu _Mypair;
+		internal class_info_vector_val _Mypair;
 	}
 
-	internal unsafe struct cs
+	internal unsafe struct class_info_vector_iterator
 	{
 		internal FdExporterFactory.ClassInfo* _Ptr;
 	}
 
-	internal unsafe struct cz
+	internal unsafe struct pointer_vector
 	{
 		internal void* _Myfirst;
 
@@ -60,7 +60,7 @@ namespace std
 		internal void* _Myend;
 	}
 
-	internal unsafe struct dj
+	internal unsafe struct pointer_vector_iterator
 	{
 		internal void* _Ptr;
 	}
@@ -69,34 +69,34 @@ namespace std
 	{
 	}
 
-	internal struct ax
+	internal struct wostream
 	{
 	}
 
-	internal struct az
+	internal struct wstreambuf
 	{
 	}
 
-	internal struct ba
+	internal struct wios
 	{
 	}
 
-	internal struct ay
+	internal struct locale
 	{
 	}
 
-	internal struct bb
+	internal struct string_val
 	{
 	}
 
-	internal struct bc
+	internal struct string_buffer
 	{
 		internal struct _Bxty
 		{
 		}
 	}
 
-	internal struct av
+	internal struct wstringbuf
 	{
 	}
 }
@@ -107,7 +107,7 @@ internal partial class Module1
 	/// Assigns count chars of _Right from _Offset on (fewer where _Right ends first) to self. The new
 	/// storage is filled before the old is freed, so self may be _Right.
 	/// </summary>
-	internal unsafe static std.at* uw(std.at* self, std.at* _Right, ulong _Offset, ulong _Count)
+	internal unsafe static std.basic_string* AssignSubstring(std.basic_string* self, std.basic_string* _Right, ulong _Offset, ulong _Count)
 	{
 		if (_Offset > _Right->_Mysize)
 		{
@@ -120,7 +120,7 @@ internal partial class Module1
 			Buffer.MemoryCopy(_Right->_Ptr + _Offset, storage, length, length);
 		}
 		storage[length] = 0;
-		uv(self, true, 0uL);
+		ReleaseString(self, true, 0uL);
 		self->_Ptr = storage;
 		self->_Mysize = length;
 		self->_Myres = length;
@@ -131,7 +131,7 @@ internal partial class Module1
 	/// Frees the storage, when the string was built, and leaves it empty. With no small-string
 	/// buffer there is nowhere to keep _Newsize chars, so the size is always 0.
 	/// </summary>
-	internal unsafe static void uv(std.at* self, [MarshalAs(UnmanagedType.U1)] bool _Built, ulong _Newsize)
+	internal unsafe static void ReleaseString(std.basic_string* self, [MarshalAs(UnmanagedType.U1)] bool _Built, ulong _Newsize)
 	{
 		if (_Built && self->_Ptr != null)
 		{
@@ -145,30 +145,30 @@ internal partial class Module1
 	/// <summary>
 	/// Takes over _Right's storage and leaves _Right empty.
 	/// </summary>
-	internal unsafe static void va(std.at* self, std.at* _Right)
+	internal unsafe static void TakeString(std.basic_string* self, std.basic_string* _Right)
 	{
 		*self = *_Right;
-		*_Right = default(std.at);
+		*_Right = default(std.basic_string);
 	}
 
 	/// <summary>
 	/// Frees the vector's storage and leaves it empty.
 	/// </summary>
-	internal unsafe static void abm(std.cz* self)
+	internal unsafe static void ReleasePointerVector(std.pointer_vector* self)
 	{
 		if (self->_Myfirst != null)
 		{
 			Marshal.FreeHGlobal((IntPtr)self->_Myfirst);
 		}
-		*self = default(std.cz);
+		*self = default(std.pointer_vector);
 	}
 
 	/// <summary>
 	/// Appends a ClassInfo, doubling the storage when it is full.
 	/// </summary>
-	internal unsafe static void PushBackClassInfo(std.ct* self, FdExporterFactory.ClassInfo* value)
+	internal unsafe static void PushBackClassInfo(std.class_info_vector* self, FdExporterFactory.ClassInfo* value)
 	{
-		std.cu* vector = &self->_Mypair;
+		std.class_info_vector_val* vector = &self->_Mypair;
 		if (vector->_Mylast == vector->_Myend)
 		{
 			long count = vector->_Mylast - vector->_Myfirst;
@@ -191,7 +191,7 @@ internal partial class Module1
 	/// <summary>
 	/// The string's chars, read as UTF-8, as a managed string.
 	/// </summary>
-	internal unsafe static string StringToManaged(std.at* self)
+	internal unsafe static string StringToManaged(std.basic_string* self)
 	{
 		if (self->_Ptr == null)
 		{
