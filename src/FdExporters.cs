@@ -17,13 +17,13 @@ internal enum FdLineStyle
 }
 
 /// <summary>Holds a GCHandle to the exporter's current ExcelWorksheet.</summary>
-internal struct dr
+internal struct WorksheetHandle
 {
 	internal long _handle;
 }
 
 /// <summary>Holds a GCHandle to the exporter's ExcelFile.</summary>
-internal struct ds
+internal struct ExcelFileHandle
 {
 	internal long _handle;
 }
@@ -65,9 +65,9 @@ internal struct FdXLSExporter
 {
 	internal IFdReportExporter _base;
 
-	internal ds _excelFile;
+	internal ExcelFileHandle _excelFile;
 
-	internal dr _worksheet;
+	internal WorksheetHandle _worksheet;
 
 	/// <summary>The next row to write.</summary>
 	internal int _row;
@@ -79,54 +79,54 @@ internal struct FdXLSExporter
 	internal int _columns;
 }
 
-internal struct db
+internal struct FdElemListXLSBase
 {
 	internal FdXLSExporter _base;
 }
 
-internal struct dd
+internal struct FdPLListVpXLSBase
 {
 	internal FdXLSExporter _base;
 }
 
-internal struct de
+internal struct FdAcListVpXLSBase
 {
 	internal FdXLSExporter _base;
 }
 
-internal struct df
+internal struct FdPLListCpXLSBase
 {
 	internal FdXLSExporter _base;
 }
 
-internal struct dg
+internal struct FdEscapeWaysXLSBase
 {
 	internal FdXLSExporter _base;
 }
 
 internal struct FdElemListXLS
 {
-	internal db _base;
+	internal FdElemListXLSBase _base;
 }
 
 internal struct FdPLListVpXLS
 {
-	internal dd _base;
+	internal FdPLListVpXLSBase _base;
 }
 
 internal struct FdAcListVpXLS
 {
-	internal de _base;
+	internal FdAcListVpXLSBase _base;
 }
 
 internal struct FdPLListCpXLS
 {
-	internal df _base;
+	internal FdPLListCpXLSBase _base;
 }
 
 internal struct FdEscapeWaysXLS
 {
-	internal dg _base;
+	internal FdEscapeWaysXLSBase _base;
 }
 
 /// <summary>The registry of report kinds.</summary>
@@ -254,51 +254,51 @@ internal partial class Module1
 		return true;
 	}
 
-	internal unsafe static void yj(db* self)
+	internal unsafe static void ConstructElemListBase(FdElemListXLSBase* self)
 	{
 		ConstructXLSExporter((FdXLSExporter*)self);
 		IFdReportExporter* slots = (IFdReportExporter*)self;
-		slots->Begin = (delegate*<db*, bool>)&ElemListBegin;
-		slots->WriteLabel = (delegate*<db*, std.basic_string*, bool>)&ElemListWriteLabel;
-		slots->WriteHeader = (delegate*<db*, std.string_vector*, bool>)&ElemListWriteHeader;
-		slots->WriteData = (delegate*<db*, std.string_vector*, bool>)&ElemListWriteData;
-		slots->End = (delegate*<db*, bool>)&ElemListEnd;
+		slots->Begin = (delegate*<FdElemListXLSBase*, bool>)&ElemListBegin;
+		slots->WriteLabel = (delegate*<FdElemListXLSBase*, std.basic_string*, bool>)&ElemListWriteLabel;
+		slots->WriteHeader = (delegate*<FdElemListXLSBase*, std.string_vector*, bool>)&ElemListWriteHeader;
+		slots->WriteData = (delegate*<FdElemListXLSBase*, std.string_vector*, bool>)&ElemListWriteData;
+		slots->End = (delegate*<FdElemListXLSBase*, bool>)&ElemListEnd;
 	}
 
-	internal unsafe static void yx(dd* self)
+	internal unsafe static void ConstructPLListVpBase(FdPLListVpXLSBase* self)
 	{
 		ConstructXLSExporter((FdXLSExporter*)self);
 		IFdReportExporter* slots = (IFdReportExporter*)self;
-		slots->WriteLabel = (delegate*<dd*, std.basic_string*, bool>)&PLListVpWriteLabel;
-		slots->WriteHeader = (delegate*<dd*, std.string_vector*, bool>)&PLListVpWriteHeader;
-		slots->WriteData = (delegate*<dd*, std.string_vector*, bool>)&PLListVpWriteData;
-		slots->End = (delegate*<dd*, bool>)&PLListVpEnd;
+		slots->WriteLabel = (delegate*<FdPLListVpXLSBase*, std.basic_string*, bool>)&PLListVpWriteLabel;
+		slots->WriteHeader = (delegate*<FdPLListVpXLSBase*, std.string_vector*, bool>)&PLListVpWriteHeader;
+		slots->WriteData = (delegate*<FdPLListVpXLSBase*, std.string_vector*, bool>)&PLListVpWriteData;
+		slots->End = (delegate*<FdPLListVpXLSBase*, bool>)&PLListVpEnd;
 	}
 
-	internal unsafe static void zl(de* self)
+	internal unsafe static void ConstructAcListVpBase(FdAcListVpXLSBase* self)
 	{
 		ConstructXLSExporter((FdXLSExporter*)self);
 		IFdReportExporter* slots = (IFdReportExporter*)self;
-		slots->WriteLabel = (delegate*<de*, std.basic_string*, bool>)&AcListVpWriteLabel;
-		slots->WriteHeader = (delegate*<de*, std.string_vector*, bool>)&AcListVpWriteHeader;
-		slots->WriteData = (delegate*<de*, std.string_vector*, bool>)&AcListVpWriteData;
-		slots->End = (delegate*<de*, bool>)&AcListVpEnd;
+		slots->WriteLabel = (delegate*<FdAcListVpXLSBase*, std.basic_string*, bool>)&AcListVpWriteLabel;
+		slots->WriteHeader = (delegate*<FdAcListVpXLSBase*, std.string_vector*, bool>)&AcListVpWriteHeader;
+		slots->WriteData = (delegate*<FdAcListVpXLSBase*, std.string_vector*, bool>)&AcListVpWriteData;
+		slots->End = (delegate*<FdAcListVpXLSBase*, bool>)&AcListVpEnd;
 	}
 
-	internal unsafe static void zz(df* self)
+	internal unsafe static void ConstructPLListCpBase(FdPLListCpXLSBase* self)
 	{
 		ConstructXLSExporter((FdXLSExporter*)self);
 		IFdReportExporter* slots = (IFdReportExporter*)self;
-		slots->WriteLabel = (delegate*<df*, std.basic_string*, bool>)&PLListCpWriteLabel;
-		slots->WriteHeader = (delegate*<df*, std.string_vector*, bool>)&PLListCpWriteHeader;
-		slots->WriteData = (delegate*<df*, std.string_vector*, bool>)&PLListCpWriteData;
-		slots->End = (delegate*<df*, bool>)&PLListCpEnd;
+		slots->WriteLabel = (delegate*<FdPLListCpXLSBase*, std.basic_string*, bool>)&PLListCpWriteLabel;
+		slots->WriteHeader = (delegate*<FdPLListCpXLSBase*, std.string_vector*, bool>)&PLListCpWriteHeader;
+		slots->WriteData = (delegate*<FdPLListCpXLSBase*, std.string_vector*, bool>)&PLListCpWriteData;
+		slots->End = (delegate*<FdPLListCpXLSBase*, bool>)&PLListCpEnd;
 	}
 
-	internal unsafe static void aan(dg* self)
+	internal unsafe static void ConstructEscapeWaysBase(FdEscapeWaysXLSBase* self)
 	{
 		ConstructXLSExporter((FdXLSExporter*)self);
-		((IFdReportExporter*)self)->Begin = (delegate*<dg*, bool>)&EscapeWaysBegin;
+		((IFdReportExporter*)self)->Begin = (delegate*<FdEscapeWaysXLSBase*, bool>)&EscapeWaysBegin;
 	}
 
 	internal unsafe static IFdReportExporter* NewElemList()
@@ -348,41 +348,41 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void xa()
+	internal unsafe static void RegisterElemList()
 	{
 		RegisterClassInfo(&ElemListSupportsType, &ElemListReportType, &NewElemList);
 	}
 
-	internal unsafe static void xg()
+	internal unsafe static void RegisterPLListVp()
 	{
 		RegisterClassInfo(&PLListVpSupportsType, &PLListVpReportType, &NewPLListVp);
 	}
 
-	internal unsafe static void xm()
+	internal unsafe static void RegisterAcListVp()
 	{
 		RegisterClassInfo(&AcListVpSupportsType, &AcListVpReportType, &NewAcListVp);
 	}
 
-	internal unsafe static void xs()
+	internal unsafe static void RegisterPLListCp()
 	{
 		RegisterClassInfo(&PLListCpSupportsType, &PLListCpReportType, &NewPLListCp);
 	}
 
-	internal unsafe static void xy()
+	internal unsafe static void RegisterEscapeWays()
 	{
 		RegisterClassInfo(&EscapeWaysSupportsType, &EscapeWaysReportType, &NewEscapeWays);
 	}
 
 	/// <summary>A new exporter of the first kind that supports type.</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool wk(FdExportType type, IFdReportExporter** pExporter)
+	internal unsafe static bool FactoryGetExporter(FdExportType type, IFdReportExporter** pExporter)
 	{
 		return CreateExporter(type, null, pExporter);
 	}
 
 	/// <summary>A new exporter of the kind that supports type and writes reportType.</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool wl(FdExportType type, FdReportType reportType, IFdReportExporter** pExporter)
+	internal unsafe static bool FactoryGetReporter(FdExportType type, FdReportType reportType, IFdReportExporter** pExporter)
 	{
 		return CreateExporter(type, &reportType, pExporter);
 	}
@@ -409,7 +409,7 @@ internal partial class Module1
 	}
 
 	/// <summary>The registry's cleanup, run from the module's exit list: frees its storage.</summary>
-	internal unsafe static void wi()
+	internal unsafe static void DestroyExporterFactory()
 	{
 		fixed (FdExporterFactory* factory = &exporterFactory)
 		{

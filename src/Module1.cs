@@ -732,7 +732,7 @@ internal partial class Module1
 	internal unsafe static void RegisterExporterFactoryCleanup()
 	{
 		// Registers the factory cleanup routine to run at module exit.
-		_atexit_m(&wi);
+		_atexit_m(&DestroyExporterFactory);
 	}
 
 	/// <summary>
@@ -779,7 +779,7 @@ internal partial class Module1
 
 	internal unsafe static void ConstructElemList(FdElemListXLS* self)
 	{
-		yj((db*)self);
+		ConstructElemListBase((FdElemListXLSBase*)self);
 	}
 
 	/// <summary>
@@ -809,7 +809,7 @@ internal partial class Module1
 
 	internal unsafe static void ConstructPLListVp(FdPLListVpXLS* self)
 	{
-		yx((dd*)self);
+		ConstructPLListVpBase((FdPLListVpXLSBase*)self);
 	}
 
 	internal static FdReportType PLListVpReportType()
@@ -835,7 +835,7 @@ internal partial class Module1
 
 	internal unsafe static void ConstructAcListVp(FdAcListVpXLS* self)
 	{
-		zl((de*)self);
+		ConstructAcListVpBase((FdAcListVpXLSBase*)self);
 	}
 
 	internal static FdReportType AcListVpReportType()
@@ -861,7 +861,7 @@ internal partial class Module1
 
 	internal unsafe static void ConstructPLListCp(FdPLListCpXLS* self)
 	{
-		zz((df*)self);
+		ConstructPLListCpBase((FdPLListCpXLSBase*)self);
 	}
 
 	internal static FdReportType PLListCpReportType()
@@ -887,7 +887,7 @@ internal partial class Module1
 
 	internal unsafe static void ConstructEscapeWays(FdEscapeWaysXLS* self)
 	{
-		aan((dg*)self);
+		ConstructEscapeWaysBase((FdEscapeWaysXLSBase*)self);
 	}
 
 	internal static FdReportType EscapeWaysReportType()
@@ -922,109 +922,109 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ElemListBegin(db* self)
+	internal unsafe static bool ElemListBegin(FdElemListXLSBase* self)
 	{
 		return XLSBegin((FdXLSExporter*)self);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ElemListWriteLabel(db* self, std.basic_string* label)
+	internal unsafe static bool ElemListWriteLabel(FdElemListXLSBase* self, std.basic_string* label)
 	{
 		return XLSWriteLabel((FdXLSExporter*)self, label);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ElemListWriteHeader(db* self, std.string_vector* header)
+	internal unsafe static bool ElemListWriteHeader(FdElemListXLSBase* self, std.string_vector* header)
 	{
 		return XLSWriteHeader((FdXLSExporter*)self, header);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ElemListWriteData(db* self, std.string_vector* data)
+	internal unsafe static bool ElemListWriteData(FdElemListXLSBase* self, std.string_vector* data)
 	{
 		return XLSWriteData((FdXLSExporter*)self, data);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ElemListEnd(db* self)
+	internal unsafe static bool ElemListEnd(FdElemListXLSBase* self)
 	{
 		return XLSEnd((FdXLSExporter*)self);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool PLListVpWriteLabel(dd* self, std.basic_string* label)
+	internal unsafe static bool PLListVpWriteLabel(FdPLListVpXLSBase* self, std.basic_string* label)
 	{
 		return XLSWriteLabel((FdXLSExporter*)self, label);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool PLListVpWriteHeader(dd* self, std.string_vector* header)
+	internal unsafe static bool PLListVpWriteHeader(FdPLListVpXLSBase* self, std.string_vector* header)
 	{
 		return XLSWriteHeader((FdXLSExporter*)self, header);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool PLListVpWriteData(dd* self, std.string_vector* data)
+	internal unsafe static bool PLListVpWriteData(FdPLListVpXLSBase* self, std.string_vector* data)
 	{
 		return XLSWriteData((FdXLSExporter*)self, data);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool PLListVpEnd(dd* self)
+	internal unsafe static bool PLListVpEnd(FdPLListVpXLSBase* self)
 	{
 		return XLSEnd((FdXLSExporter*)self);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool AcListVpWriteLabel(de* self, std.basic_string* label)
+	internal unsafe static bool AcListVpWriteLabel(FdAcListVpXLSBase* self, std.basic_string* label)
 	{
 		return XLSWriteLabel((FdXLSExporter*)self, label);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool AcListVpWriteHeader(de* self, std.string_vector* header)
+	internal unsafe static bool AcListVpWriteHeader(FdAcListVpXLSBase* self, std.string_vector* header)
 	{
 		return XLSWriteHeader((FdXLSExporter*)self, header);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool AcListVpWriteData(de* self, std.string_vector* data)
+	internal unsafe static bool AcListVpWriteData(FdAcListVpXLSBase* self, std.string_vector* data)
 	{
 		return XLSWriteData((FdXLSExporter*)self, data);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool AcListVpEnd(de* self)
+	internal unsafe static bool AcListVpEnd(FdAcListVpXLSBase* self)
 	{
 		return XLSEnd((FdXLSExporter*)self);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool PLListCpWriteLabel(df* self, std.basic_string* label)
+	internal unsafe static bool PLListCpWriteLabel(FdPLListCpXLSBase* self, std.basic_string* label)
 	{
 		return XLSWriteLabel((FdXLSExporter*)self, label);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool PLListCpWriteHeader(df* self, std.string_vector* header)
+	internal unsafe static bool PLListCpWriteHeader(FdPLListCpXLSBase* self, std.string_vector* header)
 	{
 		return XLSWriteHeader((FdXLSExporter*)self, header);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool PLListCpWriteData(df* self, std.string_vector* data)
+	internal unsafe static bool PLListCpWriteData(FdPLListCpXLSBase* self, std.string_vector* data)
 	{
 		return XLSWriteData((FdXLSExporter*)self, data);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool PLListCpEnd(df* self)
+	internal unsafe static bool PLListCpEnd(FdPLListCpXLSBase* self)
 	{
 		return XLSEnd((FdXLSExporter*)self);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool EscapeWaysBegin(dg* self)
+	internal unsafe static bool EscapeWaysBegin(FdEscapeWaysXLSBase* self)
 	{
 		return XLSBegin((FdXLSExporter*)self);
 	}
@@ -1080,7 +1080,7 @@ internal partial class Module1
 	/// and message text all share this layout.
 	/// </summary>
 	[SecuritySafeCritical]
-	internal unsafe static ExcelWorksheet GetWorksheet(dr* self)
+	internal unsafe static ExcelWorksheet GetWorksheet(WorksheetHandle* self)
 	{
 		IntPtr ptr = new IntPtr(*(long*)self);
 		GCHandle handle = (GCHandle)ptr;
@@ -1088,7 +1088,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static ExcelWorksheet GetWorksheetValue(dr* self)
+	internal unsafe static ExcelWorksheet GetWorksheetValue(WorksheetHandle* self)
 	{
 		IntPtr ptr = new IntPtr(*(long*)self);
 		GCHandle handle = (GCHandle)ptr;
@@ -1101,7 +1101,7 @@ internal partial class Module1
 	/// </summary>
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static dr* SetWorksheet(dr* self, ExcelWorksheet value)
+	internal unsafe static WorksheetHandle* SetWorksheet(WorksheetHandle* self, ExcelWorksheet value)
 	{
 		IntPtr ptr = new IntPtr(*(long*)self);
 		GCHandle handle = (GCHandle)ptr;
@@ -1111,7 +1111,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void FreeWorksheet(dr* self)
+	internal unsafe static void FreeWorksheet(WorksheetHandle* self)
 	{
 		IntPtr ptr = new IntPtr(*(long*)self);
 		GCHandle handle = (GCHandle)ptr;
@@ -1121,7 +1121,7 @@ internal partial class Module1
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static dr* InitWorksheet(dr* self)
+	internal unsafe static WorksheetHandle* InitWorksheet(WorksheetHandle* self)
 	{
 		// Init allocates a normal handle with a null target. Each Init must be matched by one
 		// Free, or the handle leaks.
@@ -1131,7 +1131,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static ExcelFile GetExcelFile(ds* self)
+	internal unsafe static ExcelFile GetExcelFile(ExcelFileHandle* self)
 	{
 		IntPtr ptr = new IntPtr(*(long*)self);
 		GCHandle handle = (GCHandle)ptr;
@@ -1139,7 +1139,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static ExcelFile GetExcelFileValue(ds* self)
+	internal unsafe static ExcelFile GetExcelFileValue(ExcelFileHandle* self)
 	{
 		IntPtr ptr = new IntPtr(*(long*)self);
 		GCHandle handle = (GCHandle)ptr;
@@ -1148,7 +1148,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static ds* SetExcelFile(ds* self, ExcelFile value)
+	internal unsafe static ExcelFileHandle* SetExcelFile(ExcelFileHandle* self, ExcelFile value)
 	{
 		IntPtr ptr = new IntPtr(*(long*)self);
 		GCHandle handle = (GCHandle)ptr;
@@ -1158,7 +1158,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void FreeExcelFile(ds* self)
+	internal unsafe static void FreeExcelFile(ExcelFileHandle* self)
 	{
 		IntPtr ptr = new IntPtr(*(long*)self);
 		GCHandle handle = (GCHandle)ptr;
@@ -1168,7 +1168,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal unsafe static ds* InitExcelFile(ds* self)
+	internal unsafe static ExcelFileHandle* InitExcelFile(ExcelFileHandle* self)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(long*)self = intPtr.ToInt64();
@@ -1182,23 +1182,23 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool FdGetExporter(FdExportType type, IFdReportExporter** pExporter)
 	{
-		return wk(type, pExporter);
+		return FactoryGetExporter(type, pExporter);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool FdGetReporter(FdExportType type, FdReportType reportType, IFdReportExporter** pExporter)
 	{
-		return wl(type, reportType, pExporter);
+		return FactoryGetReporter(type, reportType, pExporter);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool FdRegisterDefaultExporters()
 	{
-		xa();
-		xg();
-		xm();
-		xs();
-		xy();
+		RegisterElemList();
+		RegisterPLListVp();
+		RegisterAcListVp();
+		RegisterPLListCp();
+		RegisterEscapeWays();
 		return false;
 	}
 

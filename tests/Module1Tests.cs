@@ -19,7 +19,7 @@ public unsafe class ModuleStartTests
 		void** begin = (void**)Module1.DecodePointer(Module1.__onexitbegin_m);
 		void** end = (void**)Module1.DecodePointer(Module1.__onexitend_m);
 		Assert.Equal(1, end - begin);
-		Assert.True(Module1.DecodePointer(*begin) == (delegate*<void>)&Module1.wi);
+		Assert.True(Module1.DecodePointer(*begin) == (delegate*<void>)&Module1.DestroyExporterFactory);
 		Module1.FdRegisterDefaultExporters();
 		Module1.DomainUnload(null, EventArgs.Empty);
 		Assert.True(Module1.exporterFactory._classInfos._Mypair._Myfirst == null);
@@ -39,9 +39,9 @@ public unsafe class ReportExportTests
 		Assert.False(Module1.FdGetReporter((FdExportType)4, (FdReportType)1, &exporter));
 		Assert.False(Module1.FdGetReporter((FdExportType)1, (FdReportType)2, &exporter));
 		Assert.True(Module1.FdGetExporter((FdExportType)1, &exporter));
-		Assert.True(exporter->Begin == (delegate*<db*, bool>)&Module1.ElemListBegin);
+		Assert.True(exporter->Begin == (delegate*<FdElemListXLSBase*, bool>)&Module1.ElemListBegin);
 		Assert.True(Module1.FdGetReporter((FdExportType)1, (FdReportType)5, &exporter));
-		Assert.True(exporter->Begin == (delegate*<dg*, bool>)&Module1.EscapeWaysBegin);
+		Assert.True(exporter->Begin == (delegate*<FdEscapeWaysXLSBase*, bool>)&Module1.EscapeWaysBegin);
 		Assert.True(exporter->End == (delegate*<FdXLSExporter*, bool>)&Module1.XLSEnd);
 	}
 
