@@ -686,7 +686,7 @@ internal partial class Module1
 		{
 			return 0;
 		}
-		uint result = vs((TZip*)param, buf, length);
+		uint result = WriteToEntry((TZip*)param, buf, length);
 		if (result != 0)
 		{
 			*size = 0;
@@ -703,12 +703,12 @@ internal partial class Module1
 		{
 			return 0;
 		}
-		return vs((TZip*)param, buf, size);
+		return WriteToEntry((TZip*)param, buf, size);
 	}
 
 	internal unsafe static uint WriteOutput(TState* s, sbyte* buf, uint size)
 	{
-		return wa(s->Hof, buf, size);
+		return outputWriter(s->Hof, buf, size);
 	}
 
 	/// <summary>

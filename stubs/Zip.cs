@@ -31,7 +31,7 @@ internal partial class Module1
 	internal const uint ZR_FLAGS = 0x10000u;
 
 	/// <summary>Where the compressor's output goes: the write into the entry being added.</summary>
-	internal unsafe static readonly delegate*<TZip*, sbyte*, uint, uint> wa = &vs;
+	internal unsafe static readonly delegate*<TZip*, sbyte*, uint, uint> outputWriter = &WriteToEntry;
 
 	internal unsafe static ZipOutputStream GetZipStream(TZip* zip)
 	{
@@ -82,7 +82,7 @@ internal partial class Module1
 				int count;
 				while ((count = file.Read(buffer, 0, buffer.Length)) > 0)
 				{
-					vs((TZip*)hz, (sbyte*)bytes, (uint)count);
+					WriteToEntry((TZip*)hz, (sbyte*)bytes, (uint)count);
 				}
 			}
 		}
@@ -101,7 +101,7 @@ internal partial class Module1
 	}
 
 	/// <summary>Writes size bytes into the entry being added; returns how many were written.</summary>
-	internal unsafe static uint vs(TZip* zip, sbyte* buf, uint size)
+	internal unsafe static uint WriteToEntry(TZip* zip, sbyte* buf, uint size)
 	{
 		byte[] bytes = new byte[size];
 		Marshal.Copy((IntPtr)buf, bytes, 0, (int)size);
