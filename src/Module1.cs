@@ -464,19 +464,9 @@ internal partial class Module1
 	internal unsafe static bool FdCalcStringSize(string @string, int* width, int* height, string fontFamily, [MarshalAs(UnmanagedType.U1)] bool bBold, [MarshalAs(UnmanagedType.U1)] bool bItalic, float fontSize)
 	{
 		FontFamily family = new FontFamily(fontFamily);
-		FontStyle fontStyle = FontStyle.Regular;
-		FontStyle chosenStyle;
 		// Bold and italic stack. With both flags set the style is Bold | Italic, and with neither
 		// it stays Regular.
-		if (!bBold)
-		{
-			chosenStyle = fontStyle;
-		}
-		else
-		{
-			chosenStyle = FontStyle.Bold;
-		}
-		fontStyle = chosenStyle;
+		FontStyle fontStyle = bBold ? FontStyle.Bold : FontStyle.Regular;
 		if (bItalic)
 		{
 			fontStyle |= FontStyle.Italic;
@@ -764,17 +754,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool ElemListSupportsType(FdExportType type)
 	{
-		int supported;
-		if ((type & (FdExportType)43) == 0)
-		{
-			supported = 0;
-		}
-		else
-		{
-			supported = 1;
-		}
-		bool result = supported != 0;
-		return result;
+		return (type & (FdExportType)43) != 0;
 	}
 
 	internal unsafe static void ConstructElemList(FdElemListXLS* self)
@@ -794,17 +774,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool PLListVpSupportsType(FdExportType type)
 	{
-		int supported;
-		if ((type & (FdExportType)43) == 0)
-		{
-			supported = 0;
-		}
-		else
-		{
-			supported = 1;
-		}
-		bool result = supported != 0;
-		return result;
+		return (type & (FdExportType)43) != 0;
 	}
 
 	internal unsafe static void ConstructPLListVp(FdPLListVpXLS* self)
@@ -820,17 +790,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool AcListVpSupportsType(FdExportType type)
 	{
-		int supported;
-		if ((type & (FdExportType)43) == 0)
-		{
-			supported = 0;
-		}
-		else
-		{
-			supported = 1;
-		}
-		bool result = supported != 0;
-		return result;
+		return (type & (FdExportType)43) != 0;
 	}
 
 	internal unsafe static void ConstructAcListVp(FdAcListVpXLS* self)
@@ -846,17 +806,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool PLListCpSupportsType(FdExportType type)
 	{
-		int supported;
-		if ((type & (FdExportType)43) == 0)
-		{
-			supported = 0;
-		}
-		else
-		{
-			supported = 1;
-		}
-		bool result = supported != 0;
-		return result;
+		return (type & (FdExportType)43) != 0;
 	}
 
 	internal unsafe static void ConstructPLListCp(FdPLListCpXLS* self)
@@ -872,17 +822,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool EscapeWaysSupportsType(FdExportType type)
 	{
-		int supported;
-		if ((type & (FdExportType)43) == 0)
-		{
-			supported = 0;
-		}
-		else
-		{
-			supported = 1;
-		}
-		bool result = supported != 0;
-		return result;
+		return (type & (FdExportType)43) != 0;
 	}
 
 	internal unsafe static void ConstructEscapeWays(FdEscapeWaysXLS* self)
@@ -1229,24 +1169,15 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool __scrt_is_safe_for_managed_code()
 	{
-		int safe;
 		// Returns true only when the stored DLL-main reason value is greater than 1.
-		if (__scrt_native_dllmain_reason > 1u)
-		{
-			safe = 1;
-		}
-		else
-		{
-			safe = 0;
-		}
-		return safe != 0;
+		return __scrt_native_dllmain_reason > 1u;
 	}
 
 	[SecuritySafeCritical]
 	internal unsafe static int DefaultDomainKeepAlive(void* cookie)
 	{
 		// Returns 0 in all cases. The KeepAlive call does no other work here.
-		GC.KeepAlive((object)int.MaxValue);
+		GC.KeepAlive(int.MaxValue);
 		return 0;
 	}
 
@@ -1254,16 +1185,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool NeedsNativeInitialization()
 	{
-		int needed;
-		if ((HasPerProcessInitializers() && !perProcessInitialized) || (HasNativeInitializers() && !nativeInitialized && (int)__scrt_current_native_startup_state == 0))
-		{
-			needed = 1;
-		}
-		else
-		{
-			needed = 0;
-		}
-		return needed != 0;
+		return (HasPerProcessInitializers() && !perProcessInitialized) || (HasNativeInitializers() && !nativeInitialized && (int)__scrt_current_native_startup_state == 0);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1624,7 +1546,7 @@ internal partial class Module1
 		int result = 0;
 		// Returns 1 only when the lock could be set up. Otherwise the exit list stays unallocated
 		// and 0 is returned.
-		if (InitializeLock() == true)
+		if (InitializeLock())
 		{
 			// 256 bytes holds 32 pointer-sized entries of 8 bytes each, which is why the list size
 			// is set to 32.
@@ -1644,7 +1566,7 @@ internal partial class Module1
 	internal unsafe static int _initatexit_app_domain()
 	{
 		// Unlike _initatexit_m, this returns 1 whether or not the lock was set up.
-		if (InitializeLock() == true)
+		if (InitializeLock())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(256);
 			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
