@@ -1334,9 +1334,9 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void InitializeLanguageSupport(CrtImplementationDetails.LanguageSupport* self)
 	{
-		bool flag = false;
+		bool domainCounted = false;
 		// The increment sits in the finally block of an empty try inside a constrained region.
-		// This means it cannot be split from setting flag by an asynchronous abort.
+		// This means it cannot be split from setting domainCounted by an asynchronous abort.
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
@@ -1350,15 +1350,15 @@ internal partial class Module1
 			finally
 			{
 				Interlocked.Increment(ref domainCount);
-				flag = true;
+				domainCounted = true;
 			}
 			InitializeStages(self);
 		}
 		catch (Exception innerException)
 		{
-			// flag records whether the count was raised, so Cleanup never decrements a count that
-			// was not incremented.
-			if (flag)
+			// domainCounted records whether the count was raised, so Cleanup never decrements a
+			// count that was not incremented.
+			if (domainCounted)
 			{
 				Cleanup(self, innerException);
 			}
@@ -1368,7 +1368,7 @@ internal partial class Module1
 		}
 		catch
 		{
-			if (flag)
+			if (domainCounted)
 			{
 				Cleanup(self, null);
 			}
