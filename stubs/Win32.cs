@@ -1,5 +1,5 @@
 // Stand-ins for the Win32 and C++ runtime structs that appear only in the module's extern
-// signatures. No job passes one, so they hold no fields.
+// signatures. The module never passes one, so they hold no fields.
 internal struct _OVERLAPPED
 {
 }
